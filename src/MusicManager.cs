@@ -9,7 +9,7 @@ namespace MusicManager
 {
     public class MusicManager : MBSubModuleBase
     {
-        MusicTheme[] themes = null;
+        XML.MusicTheme[] themes = null;
 
         protected override void OnSubModuleLoad()
         {

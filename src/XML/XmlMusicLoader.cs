@@ -29,15 +29,18 @@ namespace MusicManager.XML
                 XmlReader subReader = segmentReader.ReadSubtree();
 
                 subReader.ReadToDescendant("Name");
-                string name = subReader.ReadContentAsString();
+                string name = subReader.ReadElementContentAsString();
 
+                subReader.ReadToNextSibling("AudioData");
                 XmlReader pathReader = subReader.ReadSubtree();
-                pathReader.ReadToDescendant("AudioData/Path");
+                pathReader.ReadToDescendant("Path");
 
-                string path = pathReader.ReadContentAsString();
+                string path = pathReader.ReadElementContentAsString();
+                pathReader.Close();                                     // Leaves subReader on </AudioData>
 
                 subReader.ReadToNextSibling("ThemeId");
-                int type = subReader.ReadContentAsInt();
+                int type = subReader.ReadElementContentAsInt();
+                subReader.Close();                                      // Leaves segmentReader on </Segment>
 
                 tracks.Add(new MusicTrack(name, path, (TaleWorlds.MountAndBlade.MusicTheme)type));
                 run = segmentReader.ReadToNextSibling("Segment");
@@ -57,12 +60,13 @@ namespace MusicManager.XML
                 XmlReader subReader = groupReader.ReadSubtree();
 
                 subReader.ReadToDescendant("Name");
-                string name = subReader.ReadContentAsString();
+                string name = subReader.ReadElementContentAsString();
                 groups.Add(new MusicGroup(name));
 
                 // Uses ReadTracks()
-                subReader.ReadToDescendant("Segments/Segment");
-                List<MusicTrack> tracks = ReadTracks(subReader.ReadSubtree());
+                subReader.ReadToFollowing("Segment");
+                List<MusicTrack> tracks = ReadTracks(subReader);
+                subReader.Close();                                      // Leaves groupReader on </Group>
 
                 for (int j = 0; j < tracks.Count; ++j)
                     groups[i].Add(tracks[j]);
@@ -75,7 +79,7 @@ namespace MusicManager.XML
 
         public MusicTheme[] ReadThemes()                                // Grabs every theme/track/group from soundtrack.xml
         {
-            XmlReader subReader = reader.ReadSubtree();
+            XmlReader subReader = reader;
 
             bool run = true;
             List<MusicTheme> themes = new List<MusicTheme>();
@@ -85,15 +89,16 @@ namespace MusicManager.XML
                 XmlReader topReader = subReader.ReadSubtree();
 
                 topReader.ReadToDescendant("Name");
-                string name = topReader.ReadContentAsString();
+                string name = topReader.ReadElementContentAsString();
                 topReader.ReadToNextSibling("Id");
-                int id = topReader.ReadContentAsInt();
+                int id = topReader.ReadElementContentAsInt();
                 topReader.ReadToNextSibling("ThemeTypeInt");
-                MusicTheme.ThemeType type = (MusicTheme.ThemeType)topReader.ReadContentAsInt();
+                MusicTheme.ThemeType type = (MusicTheme.ThemeType)topReader.ReadElementContentAsInt();
 
                 themes.Add(new MusicTheme(name, id, type));
-                topReader.ReadToDescendant("Groups/Group");
-                List<MusicGroup> groups = ReadGroups(topReader.ReadSubtree());
+                topReader.ReadToFollowing("Group");
+                List<MusicGroup> groups = ReadGroups(topReader);
+                topReader.Close();                                      // Leaves reader on </Theme>
 
                 for (int j = 0; j < groups.Count; ++j)
                     themes[i].Add(groups[j]);
