@@ -1,7 +1,13 @@
 using System;
+using System.Data;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using MusicManager.Versioning;
 using MusicManager.XML;
 using Xunit;
 
@@ -9,6 +15,22 @@ namespace MusicManager.Tests
 {
     public class MusicManagerTests                  // One class: its tests run one at a time, as they change the current directory
     {
+        static MusicManagerTests()                  // Before anything touches MMUpdater.Instance: the stand-in GitHub API over three releases
+        {
+            string releases = Path.Combine(Path.GetTempPath(), "mm-releases-" + Guid.NewGuid());
+            foreach (string version in new string[] { "0.9.0", "1.10.0", "1.9.0" })
+            {
+                Directory.CreateDirectory(Path.Combine(releases, version, "bin"));
+                File.WriteAllText(Path.Combine(releases, version, "bin/MusicManager.dll"), version);
+            }
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            GitHub.Program.Start(port, releases);
+            Environment.SetEnvironmentVariable("MUSICMANAGER_TAGS_URL", "http://127.0.0.1:" + port + "/repos/example-owner/MusicManager/tags");
+        }
+
         private class Game : global::MusicManager.MusicManager
         {
             public void Load()                      // The game calls the protected member the same way
@@ -28,6 +50,13 @@ namespace MusicManager.Tests
             File.WriteAllText(Path.Combine(root, "music/soundtrack.xml"), soundtrack);
             Directory.SetCurrentDirectory(Path.Combine(root, "bin/Win64_Shipping_Client"));
             return root;
+        }
+
+        private static MMUpdater Updater()                          // Once its tags are fetched; popups choose nothing
+        {
+            Console.SetIn(new StringReader(""));
+            Assert.True(SpinWait.SpinUntil(() => MMUpdater.Instance.LatestVersion != null, 60000));
+            return MMUpdater.Instance;
         }
 
         private static string Load(Game game)
@@ -129,6 +158,39 @@ namespace MusicManager.Tests
             Assert.Contains("Failed to read soundtrack.xml's Themes! Error: Given *.xml file contains no Themes or Themes were already read", log);
             Assert.Contains("Failed to load MusicManager!", log);
             Assert.Null(game.Themes);
+        }
+
+        [Fact]
+        public async Task UpdateInstallsHighestVersion()
+        {
+            string game = NewGame("<SoundTrack/>");
+            File.WriteAllText(Path.Combine(game, "Modules/MusicManager/old.txt"), "0.0.1");
+            TaskCompletionSource<TimeSpan> finished = new TaskCompletionSource<TimeSpan>();
+            MMUpdater updater = Updater();
+            updater.DownloadFinished += (object o, TimeSpan time) => finished.TrySetResult(time);
+            updater.ErrorOccured += (object o, Exception err) => finished.TrySetException(err);
+
+            Assert.Equal(new Version("1.10.0"), updater.LatestVersion);
+            Assert.True(updater.CanUpdate);
+            updater.DownloadAndInstall(updater.LatestVersion);
+            await finished.Task.WaitAsync(TimeSpan.FromMinutes(1));            // A bound, should the install fail without an event
+
+            Assert.Equal("1.10.0", File.ReadAllText(Path.Combine(game, "Modules/MusicManager/bin/MusicManager.dll")));
+            Assert.False(File.Exists(Path.Combine(game, "Modules/MusicManager/old.txt")));
+            Assert.False(File.Exists("MusicManager.zip"));
+        }
+
+        [Fact]
+        public async Task UnknownVersionRaisesError()
+        {
+            NewGame("<SoundTrack/>");
+            TaskCompletionSource<Exception> error = new TaskCompletionSource<Exception>();
+            MMUpdater updater = Updater();
+            updater.ErrorOccured += (object o, Exception err) => error.TrySetResult(err);
+
+            updater.DownloadAndInstall(new Version("5.0.0"));
+
+            Assert.IsType<VersionNotFoundException>(await error.Task);
         }
     }
 }

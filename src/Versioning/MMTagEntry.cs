@@ -6,10 +6,10 @@ namespace MusicManager.Versioning
     class MMTagEntry
     {
         [JsonPropertyName("name")]
-        public Version Version { get; }
+        public Version Version { get; set; }
 
         [JsonPropertyName("zipball_url")]
-        public string ZipballUrl { get; }
+        public string ZipballUrl { get; set; }
 
         [JsonPropertyName("tarball_url")]
         public string TarballUrl { get; }

@@ -50,7 +50,8 @@ namespace MusicManager.Versioning
         private async Task<Version> GetLatestVersion()                      // Grabs all tags and sorts out the latest one
         {
             HttpClient client = new HttpClient();
-            HttpResponseMessage msg = await client.GetAsync("https://api.github.com/repos/example-owner/MusicManager/tags");
+            client.DefaultRequestHeaders.UserAgent.ParseAdd("MusicManager");               // GitHub's API refuses requests without one
+            HttpResponseMessage msg = await client.GetAsync(Environment.GetEnvironmentVariable("MUSICMANAGER_TAGS_URL") ?? "https://api.github.com/repos/example-owner/MusicManager/tags");
 
             if(!msg.IsSuccessStatusCode)
             {
@@ -68,6 +69,7 @@ namespace MusicManager.Versioning
         private async Task<bool> DownloadMod(Version version)
         {
             HttpClient client = new HttpClient();
+            client.DefaultRequestHeaders.UserAgent.ParseAdd("MusicManager");
             
             MMTagEntry tag = tagEntries.FirstOrDefault((MMTagEntry t) => t.Version.CompareTo(version)==0);         // Gets download link matching with the version we are trying to download
 
@@ -101,10 +103,13 @@ namespace MusicManager.Versioning
                 return;
             Log?.Invoke(this, "Downloaded 'MusicManager'! Installing files...");
             ZipFile.ExtractToDirectory("MusicManager.zip", "../../Modules");
+            string top;
+            using (ZipArchive zip = ZipFile.OpenRead("MusicManager.zip"))
+                top = zip.Entries[0].FullName.Split('/')[0];                // The zipball's own top folder
 
             File.Delete("MusicManager.zip");
             Directory.Delete("../../Modules/MusicManager", true);
-            Directory.Move("../../MusicManager-main", "../../Modules/MusicManager");
+            Directory.Move("../../Modules/" + top, "../../Modules/MusicManager");
             Log?.Invoke(this, "Finished installing files for 'MusicManager'!");
             DownloadFinished?.Invoke(this, DateTime.Now.Subtract(start));
         }
@@ -116,7 +121,7 @@ namespace MusicManager.Versioning
 
         public void RestartGame()
         {
-            string filePath = Assembly.GetExecutingAssembly().Location;
+            string filePath = Process.GetCurrentProcess().MainModule.FileName;           // The game's own executable
             Process.Start(filePath, string.Join(" ", Environment.GetCommandLineArgs()));
             Environment.Exit(0);
         }
