@@ -192,5 +192,21 @@ namespace MusicManager.Tests
 
             Assert.IsType<VersionNotFoundException>(await error.Task);
         }
+
+        [Fact]
+        public void PatchNotesShownOnceThenDeleted()
+        {
+            string notes = Path.Combine(NewGame("<SoundTrack/>"), "Modules/MusicManager/MMPatchNotes.txt");
+            File.WriteAllText(notes, "1.10.0: new tracks");
+            StringWriter shown = new StringWriter();
+            Console.SetOut(shown);
+            Console.SetIn(new StringReader("No\nOK\n"));             // No to the update, should it be offered first; OK to the notes
+
+            new Game().OnInitialState();
+
+            Assert.Contains("MusicManager patch notes", shown.ToString());
+            Assert.Contains("1.10.0: new tracks", shown.ToString());
+            Assert.False(File.Exists(notes));
+        }
     }
 }
