@@ -43,15 +43,17 @@ namespace MusicManager
                 );
             };
 
+            XmlMusicLoader loader = null;
             try
             {
-                XmlMusicLoader loader = new XmlMusicLoader("../../music/soundtrack.xml");   // A class to read soundtrack data
+                loader = new XmlMusicLoader("../../music/soundtrack.xml");                  // A class to read soundtrack data
 
                 themes = loader.ReadThemes();
                 loader.Close();
             }
             catch (Exception err)
             {
+                loader?.Close();                                                            // Frees soundtrack.xml when reading failed
                 MBConsole.Log("Failed to read soundtrack.xml's Themes! Error: " + err.Message);
             }
 

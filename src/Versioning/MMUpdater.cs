@@ -44,7 +44,13 @@ namespace MusicManager.Versioning
 
         private MMUpdater()             // instance = MMUpdater.Instance; -> calls private constructor
         {
-            Task.Run(GetLatestVersion).ContinueWith((version) => LatestVersion = version.Result);
+            Task.Run(GetLatestVersion).ContinueWith((version) =>
+            {
+                if (version.IsFaulted)                  // A network failure or an empty tag list reaches the user
+                    ErrorOccured?.Invoke(this, version.Exception.InnerException);
+                else
+                    LatestVersion = version.Result;
+            });
         }
 
         private async Task<Version> GetLatestVersion()                      // Grabs all tags and sorts out the latest one
@@ -80,7 +86,16 @@ namespace MusicManager.Versioning
                 return false;
             }
 
-            HttpResponseMessage msg = await client.GetAsync(tag.ZipballUrl);
+            HttpResponseMessage msg;
+            try
+            {
+                msg = await client.GetAsync(tag.ZipballUrl);
+            }
+            catch (Exception err)                        // Report error and return if the server can't be reached or times out
+            {
+                ErrorOccured?.Invoke(this, err);
+                return false;
+            }
 
             if (!msg.IsSuccessStatusCode)               // Report error and return if wrong
             {
@@ -89,9 +104,11 @@ namespace MusicManager.Versioning
             }
 
             // Download the zip, temporarily named: MusicManager.zip
-            Stream stream = File.Open("MusicManager.zip", FileMode.Create);
-            await msg.Content.CopyToAsync(stream);
-            stream.Close();
+            using (Stream stream = File.Open("MusicManager.zip", FileMode.Create))            // Closed even if the copy fails
+            {
+                await msg.Content.CopyToAsync(stream);
+                stream.Close();
+            }
             return true;
         }
 
