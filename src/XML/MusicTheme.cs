@@ -32,9 +32,9 @@ namespace MusicManager.XML
             Type = type;
         }
 
-        public void Add(MusicGroup track)
+        public void Add(MusicGroup group)
         {
-            groups.Add(track);
+            groups.Add(group);
         }
 
         public bool RemoveAt(int idx)
@@ -42,9 +42,9 @@ namespace MusicManager.XML
             return Remove(groups[idx]);
         }
 
-        public bool Remove(MusicGroup track)
+        public bool Remove(MusicGroup group)
         {
-            return groups.Remove(track);
+            return groups.Remove(group);
         }
 
         internal enum ThemeType
