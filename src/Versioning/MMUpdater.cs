@@ -44,12 +44,12 @@ namespace MusicManager.Versioning
 
         private MMUpdater()             // instance = MMUpdater.Instance; -> calls private constructor
         {
-            Task.Run(GetLatestVersion).ContinueWith((version) =>
+            Task.Run(GetLatestVersion).ContinueWith((task) =>
             {
-                if (version.IsFaulted)                  // A network failure or an empty tag list reaches the user
-                    ErrorOccured?.Invoke(this, version.Exception.InnerException);
+                if (task.IsFaulted)                     // A network failure or an empty tag list reaches the user
+                    ErrorOccured?.Invoke(this, task.Exception.InnerException);
                 else
-                    LatestVersion = version.Result;
+                    LatestVersion = task.Result;
             });
         }
 
