@@ -6,7 +6,6 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Data;
-using System.Reflection;
 using System.Text.Json;
 
 namespace MusicManager.Versioning
@@ -107,7 +106,6 @@ namespace MusicManager.Versioning
             using (Stream stream = File.Open("MusicManager.zip", FileMode.Create))            // Closed even if the copy fails
             {
                 await msg.Content.CopyToAsync(stream);
-                stream.Close();
             }
             return true;
         }
@@ -131,7 +129,7 @@ namespace MusicManager.Versioning
             DownloadFinished?.Invoke(this, DateTime.Now.Subtract(start));
         }
 
-        public async void DownloadAndInstallLatest()
+        public void DownloadAndInstallLatest()
         {
             DownloadAndInstall(LatestVersion);
         }
