@@ -79,14 +79,12 @@ namespace MusicManager.XML
 
         public MusicTheme[] ReadThemes()                                // Grabs every theme/track/group from soundtrack.xml
         {
-            XmlReader subReader = reader;
-
             bool run = true;
             List<MusicTheme> themes = new List<MusicTheme>();
 
             for (int i = 0; i < 2000 & run; ++i)
             {
-                XmlReader topReader = subReader.ReadSubtree();
+                XmlReader topReader = reader.ReadSubtree();
 
                 topReader.ReadToDescendant("Name");
                 string name = topReader.ReadElementContentAsString();
@@ -103,7 +101,7 @@ namespace MusicManager.XML
                 for (int j = 0; j < groups.Count; ++j)
                     themes[i].Add(groups[j]);
 
-                run = subReader.ReadToNextSibling("Theme");
+                run = reader.ReadToNextSibling("Theme");
             }
 
             return themes.ToArray();
