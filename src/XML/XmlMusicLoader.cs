@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 using System.Collections.Generic;
 using MusicManager.Music;
-using TaleWorlds.MountAndBlade;
 
 namespace MusicManager.XML
 {
